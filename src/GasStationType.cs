@@ -1,0 +1,12 @@
+namespace VehicleDamageMod
+{
+    /// <summary>
+    /// Kind of vehicle a gas station serves.
+    /// </summary>
+    public enum GasStationType
+    {
+        LandVehicle,
+        Aircraft,
+        Boat
+    }
+}
