@@ -6,6 +6,7 @@ using System;
 using LemonUI;
 using LemonUI.Menus;
 using System.Windows.Forms;
+using Screen = GTA.UI.Screen;
 
 namespace VehicleDamageMod
 {

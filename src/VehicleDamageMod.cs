@@ -10,9 +10,6 @@ using System.Windows.Forms;
 using Menu = LemonUI.Menus.NativeMenu;
 using MenuItem = LemonUI.Menus.NativeItem;
 using MenuCheckBox = LemonUI.Menus.NativeCheckboxItem;
-using V8InventorySystem;
-using V8InventorySystem.Data;
-using LemonUI.Scaleform;
 
 namespace VehicleDamageMod
 {
@@ -761,4 +758,105 @@ public static class VehicleHud
                       rgbColor.Red, rgbColor.Green, rgbColor.Blue, 230);
     }
 }
+
+    /// <summary>
+    /// The script the host starts. It loads the settings, places the gas stations and hands each
+    /// tick and key press to the vehicle manager and the stations.
+    /// </summary>
+    public class Main : Script
+    {
+        public VehicleDamageSettings settings = new VehicleDamageSettings();
+        public List<Blip> blips = new List<Blip>();
+        public Menu Gasmenu = new Menu("Gas Station", "Refuel");
+        private ObjectPool pool = new ObjectPool();
+        private VehicleManager manager;
+        private List<GasStation> gasStations;
+
+        public Main()
+        {
+            // Saving right after loading writes the whole file on a first start; later starts
+            // keep the player's values, and Save leaves the player's keys alone.
+            SettingsIO.Load(SettingsIO.SettingsPath, settings);
+            SettingsIO.Save(SettingsIO.SettingsPath, settings);
+            pool.Add(Gasmenu);
+            manager = new VehicleManager(this);
+
+            // Each pump's spot maps to where a vehicle parks to be refuelled there.
+            gasStations = new List<GasStation>
+            {
+                // Davis, Grove Street
+                new GasStation(new Vector3(-48.5f, -1757.5f, 29.4f), new Dictionary<Vector3, Vector3>
+                {
+                    { new Vector3(-72.4f, -1765.1f, 29.5f), new Vector3(-69.9f, -1762.6f, 29.2f) },
+                    { new Vector3(-63.6f, -1767.9f, 29.2f), new Vector3(-61.1f, -1765.4f, 29.0f) }
+                }, this),
+                // Mirror Park
+                new GasStation(new Vector3(1181.4f, -330.8f, 69.3f), new Dictionary<Vector3, Vector3>
+                {
+                    { new Vector3(1186.4f, -338.2f, 69.4f), new Vector3(1183.9f, -336.6f, 69.2f) },
+                    { new Vector3(1178.0f, -339.6f, 69.4f), new Vector3(1175.5f, -338.0f, 69.2f) }
+                }, this),
+                // Sandy Shores
+                new GasStation(new Vector3(2005.0f, 3773.9f, 32.4f), new Dictionary<Vector3, Vector3>
+                {
+                    { new Vector3(2009.2f, 3776.8f, 32.4f), new Vector3(2006.9f, 3778.7f, 32.2f) }
+                }, this),
+                // Sandy Shores airfield
+                new GasStation(new Vector3(1770.0f, 3240.0f, 42.1f), new Dictionary<Vector3, Vector3>
+                {
+                    { new Vector3(1766.5f, 3236.0f, 42.1f), new Vector3(1758.0f, 3242.0f, 42.1f) }
+                }, this, GasStationType.Aircraft),
+                // Puerto Del Sol marina
+                new GasStation(new Vector3(-790.0f, -1500.0f, 1.6f), new Dictionary<Vector3, Vector3>
+                {
+                    { new Vector3(-794.6f, -1505.3f, 1.6f), new Vector3(-797.5f, -1503.2f, 0.3f) }
+                }, this, GasStationType.Boat)
+            };
+
+            Tick += OnTick;
+            KeyDown += OnKeyDown;
+            Aborted += OnAborted;
+        }
+
+        private void OnTick(object sender, EventArgs e)
+        {
+            pool.Process();
+            manager.Update();
+            foreach (GasStation station in gasStations)
+                station.Update();
+        }
+
+        private void OnKeyDown(object sender, KeyEventArgs e)
+        {
+            manager.KeyDown(e);
+            foreach (GasStation station in gasStations)
+                station.KeyDown(e);
+        }
+
+        private void OnAborted(object sender, EventArgs e)
+        {
+            foreach (Blip b in blips)
+                b.Delete();
+        }
+
+        /// <summary>
+        /// Rebuilds the gas menu for v: one item that fills its tank and closes the menu.
+        /// </summary>
+        public void BuildGasStationMenu(Vehicle v)
+        {
+            Gasmenu.Clear();
+            MenuItem fill = new MenuItem($"Fill up: {v.PetrolTankVolume - v.FuelLevel:0.0}L");
+            fill.Activated += (sender, e) =>
+            {
+                v.FuelLevel = v.PetrolTankVolume;
+                Gasmenu.Visible = false;
+            };
+            Gasmenu.Add(fill);
+        }
+
+        public static void DrawYellowMarker(Vector3 p)
+        {
+            World.DrawMarker(MarkerType.VerticalCylinder, p, Vector3.Zero, Vector3.Zero, new Vector3(1f, 1f, 0.5f), Color.Yellow);
+        }
+    }
 }
