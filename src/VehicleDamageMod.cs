@@ -186,6 +186,10 @@ namespace VehicleDamageMod
                 Car.EngineHealth = health;
                 Function.Call(Hash.SET_VEHICLE_ENGINE_ON, Car, true, false);
                 broken = false;
+                // Tyres 0-5 are every wheel a car, bike or six-wheeler has.
+                if (manager.script.settings.CanRepairBurstTyres)
+                    for (int tyre = 0; tyre < 6; tyre++)
+                        Function.Call(Hash.SET_VEHICLE_TYRE_FIXED, Car, tyre);
             }
             else
             {
@@ -631,6 +635,13 @@ namespace VehicleDamageMod
             isEngineSwitchedOff = false;
             Car.IsEngineRunning = true;
         }
+        if (manager.script.settings.IndicatorsOnArrowKeys)
+        {
+            if (e.KeyCode == Keys.Left)
+                Car.IsLeftIndicatorLightOn = !Car.IsLeftIndicatorLightOn;
+            if (e.KeyCode == Keys.Right)
+                Car.IsRightIndicatorLightOn = !Car.IsRightIndicatorLightOn;
+        }
     }
     }
 
@@ -768,6 +779,7 @@ public static class VehicleHud
         public VehicleDamageSettings settings = new VehicleDamageSettings();
         public List<Blip> blips = new List<Blip>();
         public Menu Gasmenu = new Menu("Gas Station", "Refuel");
+        public Menu Settingsmenu = new Menu("Vehicle Damage", "Settings");
         private ObjectPool pool = new ObjectPool();
         private VehicleManager manager;
         private List<GasStation> gasStations;
@@ -779,6 +791,20 @@ public static class VehicleHud
             SettingsIO.Load(SettingsIO.SettingsPath, settings);
             SettingsIO.Save(SettingsIO.SettingsPath, settings);
             pool.Add(Gasmenu);
+            // One checkbox per on/off setting; numbers and keys are edited in the file.
+            foreach (var field in typeof(VehicleDamageSettings).GetFields())
+            {
+                if (field.FieldType != typeof(bool))
+                    continue;
+                MenuCheckBox box = new MenuCheckBox(field.Name, (bool)field.GetValue(settings));
+                box.CheckboxChanged += (sender, e) =>
+                {
+                    field.SetValue(settings, box.Checked);
+                    SettingsIO.Save(SettingsIO.SettingsPath, settings);
+                };
+                Settingsmenu.Add(box);
+            }
+            pool.Add(Settingsmenu);
             manager = new VehicleManager(this);
 
             // Each pump's spot maps to where a vehicle parks to be refuelled there.
@@ -828,6 +854,8 @@ public static class VehicleHud
 
         private void OnKeyDown(object sender, KeyEventArgs e)
         {
+            if (e.KeyCode == settings.MenuKey)
+                Settingsmenu.Visible = !Settingsmenu.Visible;
             manager.KeyDown(e);
             foreach (GasStation station in gasStations)
                 station.KeyDown(e);

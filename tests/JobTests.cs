@@ -235,5 +235,51 @@ namespace VehicleDamageMod.Tests
             Assert.Equal(new[] { "text Engine Health: 500" }, Host.Shown.Where(l => l.StartsWith("text Engine Health")));
             Assert.Equal(5, Host.Shown.Count(l => l.StartsWith("sprite")));
         }
+
+        [Fact]
+        public void MenuKeyOpensTheSettingsMenuWhoseCheckboxesChangeAndSaveSettings()
+        {
+            var main = Start();
+            Host.KeyDown(main.settings.MenuKey);
+            Host.Tick();
+            Assert.Contains("> CarsUseFuel [x]", Host.Shown);
+            Host.Press(GTA.Control.FrontendDown);
+            Host.Tick();
+            Host.Press(GTA.Control.FrontendAccept);
+            Host.Tick();
+            Assert.Contains("> MarkersAtGasStations [ ]", Host.Shown);
+            Assert.False(main.settings.MarkersAtGasStations);
+            Assert.Contains("MarkersAtGasStations=False", File.ReadAllText(SettingsIO.SettingsPath));
+            Host.KeyDown(main.settings.MenuKey);
+            Host.Tick();
+            Assert.DoesNotContain(Host.Shown, l => l.StartsWith("menu"));
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ArrowKeysWorkTheIndicatorsOnlyWhenSetTo(bool on)
+        {
+            Start(s => s.IndicatorsOnArrowKeys = on);
+            Host.KeyDown(Keys.Left);
+            Assert.Equal(on, Car.IsLeftIndicatorLightOn);
+            Assert.False(Car.IsRightIndicatorLightOn);
+            Host.KeyDown(Keys.Right);
+            Assert.Equal(on, Car.IsRightIndicatorLightOn);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void RoadsideRepairFixesBurstTyresOnlyWhenSetTo(bool on)
+        {
+            var main = Start(s => { s.CanRepairBurstTyres = on; s.Stage3StallChance = 100; s.Stage3RadiatorDamageChance = 0; });
+            Car.BurstTyres.UnionWith(new[] { 0, 5 });
+            Crash(12f, 10f, 100f);
+            Host.UserInput = "repair";
+            Host.KeyDown(main.settings.TypingKey);
+            Assert.True(Car.IsEngineRunning);
+            Assert.Equal(on ? 0 : 2, Car.BurstTyres.Count);
+        }
     }
 }
