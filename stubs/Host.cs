@@ -35,7 +35,7 @@ namespace GTA
         /// <summary>
         /// Empties the world and puts a new player on foot at the origin.
         /// </summary>
-        public static void Reset(int seed = 0)
+        public static void Reset()
         {
             Scripts.Clear();
             Pressed.Clear();
@@ -43,7 +43,7 @@ namespace GTA
             Shown = new List<string>();
             Disabled.Clear();
             World.Vehicles.Clear();
-            Random = new Random(seed);
+            Random = new Random(0);
             UserInput = null;
             GameTime = 0;
             Game.Player = new Player();
