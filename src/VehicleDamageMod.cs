@@ -223,8 +223,9 @@ namespace VehicleDamageMod
         public void Update()
         {
             // Keeps a stalled but repairable engine dead every tick until Repair or a detected
-            // repair clears broken.
-            if (broken && canRepair)
+            // repair clears broken. Once body and engine health have both risen since the last
+            // snapshot, it is left alone so the repair check below can see the repair.
+            if (broken && canRepair && !(Function.Call<float>(Hash.GET_VEHICLE_BODY_HEALTH, Car) > bodyHealth2 && Car.EngineHealth > engineHealth2))
                 Car.EngineHealth = 0;
             if (isEngineSwitchedOff)
             {

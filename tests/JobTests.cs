@@ -60,6 +60,19 @@ namespace VehicleDamageMod.Tests
         }
 
         [Fact]
+        public void StalledEngineKeepsAMechanicsRepair()
+        {
+            Start(s => { s.Stage3StallChance = 100; s.Stage3RadiatorDamageChance = 0; });
+            Crash(12f, 10f, 100f);
+            Host.Tick(1501);
+            Car.BodyHealth = Car.EngineHealth = 1000f;
+            Host.Tick(100);
+            Host.Tick(1501);
+            Host.Tick(100);
+            Assert.Equal(1000f, Car.EngineHealth);
+        }
+
+        [Fact]
         public void RepairFailsWhenTheHitLeftTooLittle()
         {
             var main = Start(s => { s.Stage3StallChance = 100; s.Stage3RadiatorDamageChance = 0; });
