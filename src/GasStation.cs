@@ -81,8 +81,7 @@ namespace VehicleDamageMod
                     // show.
                     if (character.Position.DistanceTo(p) < 1)
                     {
-                        Vehicle v;
-                        v = World.GetClosestVehicle(PumpPositions[p], carRadius);
+                        Vehicle v = World.GetClosestVehicle(PumpPositions[p], carRadius);
                         if (v != null)
                         {
                             Screen.ShowHelpTextThisFrame("Press ~INPUT_CONTEXT~ to refuel the ~b~" + v.LocalizedName);
@@ -112,8 +111,7 @@ namespace VehicleDamageMod
                     {
                         if (character.Position.DistanceTo(p) < 1)
                         {
-                            Vehicle v;
-                            v = World.GetClosestVehicle(PumpPositions[p], carRadius);
+                            Vehicle v = World.GetClosestVehicle(PumpPositions[p], carRadius);
                             if (v != null)
                             {
                                 // The menu opens only when at least one unit of fuel fits; a tank
