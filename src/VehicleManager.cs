@@ -105,11 +105,10 @@ namespace VehicleDamageMod
 
             if (e.KeyCode == script.settings.TypingKey)
             {
-                // Passed as the maximum input length for the text box.
-                int mode = 20;
+                int maxLength = 20;
                 // Only the exact lowercase text "repair" matches; other text, an empty entry or a
                 // cancelled box does nothing.
-                if (Game.GetUserInput(WindowTitle.EnterMessage20, "", mode) == "repair")
+                if (Game.GetUserInput(WindowTitle.EnterMessage20, "", maxLength) == "repair")
                 {
                     foreach (TrackedVehicle vehicle in TrackedVehicles)
                     {
