@@ -193,8 +193,8 @@ namespace VehicleDamageMod
             }
             else
             {
-                int distIndex = Function.Call<int>(Hash.GET_RANDOM_INT_IN_RANGE, 0, 10000) % manager.repairfail.Length;
-                Notification.PostTicker($"~r~{manager.repairfail[distIndex]}", true, true);
+                int i = Function.Call<int>(Hash.GET_RANDOM_INT_IN_RANGE, 0, 10000) % manager.repairfail.Length;
+                Notification.PostTicker($"~r~{manager.repairfail[i]}", true, true);
             }
         }
         /// <summary>
@@ -326,20 +326,20 @@ namespace VehicleDamageMod
                 {
                     //get engine position, doesnt matter weather impact hit engine or not
                     bool doesHitEngine = engineHealth1 < engineHealth2;
-                    string engineDirection = "";
+                    string impactSide = "";
                     if (doesHitEngine)
                     {
                         if (enginePosition == Position.Rear)
-                            engineDirection = "rear";
+                            impactSide = "rear";
                         else
-                            engineDirection = "front";
+                            impactSide = "front";
                     }
                     else
                     {
                         if (enginePosition == Position.Rear)
-                            engineDirection = "front";
+                            impactSide = "front";
                         else
-                            engineDirection = "rear";
+                            impactSide = "rear";
                     }
                     //Okay stage 1 is complete, we got hit and engine damage is major
                     health = Function.Call<float>(Hash.GET_VEHICLE_ENGINE_HEALTH, Car);
@@ -370,7 +370,7 @@ namespace VehicleDamageMod
                         // are detached in one go.
                         if (Car.BodyHealth < 100 && manager.script.settings.CanWheelsBreakOff)
                         {
-                            if (engineDirection == "rear")
+                            if (impactSide == "rear")
                             {
                                 int boneIndex = Function.Call<int>(Hash.GET_ENTITY_BONE_INDEX_BY_NAME, Car, "wheel_rr");
                                 Car.DetachFragmentPart(Car.Bones[boneIndex].FragmentGroupIndex);
@@ -382,7 +382,7 @@ namespace VehicleDamageMod
                                     Car.DetachFragmentPart(Car.Bones[boneIndex].FragmentGroupIndex);
                                 }
                             }
-                            if (engineDirection == "front")
+                            if (impactSide == "front")
                             {
                                 int boneIndex = Function.Call<int>(Hash.GET_ENTITY_BONE_INDEX_BY_NAME, Car, "wheel_rf");
                                 Car.DetachFragmentPart(Car.Bones[boneIndex].FragmentGroupIndex);
@@ -442,14 +442,14 @@ namespace VehicleDamageMod
                     {
                         // A leak only happens when the impact side matches the side the fuel tank
                         // was placed on in the constructor.
-                        if (engineDirection == "rear" && fuelTankPosition == Position.Rear)
+                        if (impactSide == "rear" && fuelTankPosition == Position.Rear)
                         {
                             Car.PetrolTankHealth = 500;
                             int ind = Function.Call<int>(Hash.GET_RANDOM_INT_IN_RANGE, 0, 10000) % manager.fuelLeakMessages.Length;
                             Notification.PostTicker($"~o~{manager.fuelLeakMessages[ind]}", true, true);
                             //Fuel due to loss of integrity
                         }
-                        if (engineDirection == "front" && fuelTankPosition != Position.Rear)
+                        if (impactSide == "front" && fuelTankPosition != Position.Rear)
                         {
                             Car.PetrolTankHealth = 500;
                             int ind = Function.Call<int>(Hash.GET_RANDOM_INT_IN_RANGE, 0, 10000) % manager.fuelLeakMessages.Length;
@@ -460,22 +460,22 @@ namespace VehicleDamageMod
                     if (Car.BodyHealth < 350 && Function.Call<int>(Hash.GET_RANDOM_INT_IN_RANGE, 0, 99999) % 4 == 1 && manager.script.settings.CanWheelsBreakOff)
                     {
                         //break off one of the wheels if possible
-                        if (engineDirection == "rear")
+                        if (impactSide == "rear")
                         {
                             List<string> rear_wheels = new List<string> { "wheel_rr", "wheel_lr" };
                             // The "% 2" picks one of the two wheels on the impacted axle.
-                            int rwind = Function.Call<int>(Hash.GET_RANDOM_INT_IN_RANGE, 0, 99999) % 2;
+                            int wheelIndex = Function.Call<int>(Hash.GET_RANDOM_INT_IN_RANGE, 0, 99999) % 2;
 
-                            int boneIndex = Function.Call<int>(Hash.GET_ENTITY_BONE_INDEX_BY_NAME, Car, rear_wheels[rwind]);
+                            int boneIndex = Function.Call<int>(Hash.GET_ENTITY_BONE_INDEX_BY_NAME, Car, rear_wheels[wheelIndex]);
                             Car.DetachFragmentPart(Car.Bones[boneIndex].FragmentGroupIndex);
                             
                         }
-                        if (engineDirection == "front")
+                        if (impactSide == "front")
                         {
                             List<string> front_wheels = new List<string> { "wheel_rf", "wheel_lf" };
-                            int wind = Function.Call<int>(Hash.GET_RANDOM_INT_IN_RANGE, 0, 99999) % 2;
+                            int wheelIndex = Function.Call<int>(Hash.GET_RANDOM_INT_IN_RANGE, 0, 99999) % 2;
 
-                            int boneIndex = Function.Call<int>(Hash.GET_ENTITY_BONE_INDEX_BY_NAME, Car, front_wheels[wind]);
+                            int boneIndex = Function.Call<int>(Hash.GET_ENTITY_BONE_INDEX_BY_NAME, Car, front_wheels[wheelIndex]);
                             Car.DetachFragmentPart(Car.Bones[boneIndex].FragmentGroupIndex);
                         }
                     }
